@@ -12,4 +12,37 @@ namespace FFDataAdapter
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
 		void GetClassID(out Guid pClassID);
 	}
+
+	[Guid("55272A00-42CB-11CE-8135-00AA004BB851")]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	[ComImport]
+	public interface IPropertyBag
+	{
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+		int Read(string pszPropName, out object pVar, IErrorLog pErrorLog);
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+		int Write(string pszPropName, ref object pVar);
+	}
+
+	[Guid("37D84F60-42CB-11CE-8135-00AA004BB851")]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	[ComImport]
+	public interface IPersistPropertyBag
+	{
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+		void GetClassID(out Guid pClassID);
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+		void InitNew();
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+		void Load(object pPropBag, object pErrorLog);
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+		int Save(ref object pPropBag, bool fClearDirty, bool fSaveAllProperties);
+	}
+
+	[Guid("3127CA40-446E-11CE-8135-00AA004BB851")]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	[ComImport]
+	public interface IErrorLog
+	{
+	}
 }

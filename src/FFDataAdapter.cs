@@ -147,6 +147,13 @@ namespace FFDataAdapter
 		}
 		#endregion
 
+		#region IPersist Members
+		public void GetClassID(out Guid pClassID)
+		{
+			pClassID = new Guid(Properties.COM_GUID);
+		}
+		#endregion
+
 		#region Compression Functionality
 		/// <summary>
 		/// CompressData
