@@ -2,7 +2,9 @@ namespace FFDataAdapter
 {
 	using System;
 	using System.Collections;
+	using System.ComponentModel.Design;
 	using System.IO;
+	using System.Reflection;
 	using System.Resources;
 	using System.Runtime.InteropServices;
 	using System.Runtime.CompilerServices;
@@ -93,9 +95,9 @@ namespace FFDataAdapter
 			}
 
 			// create memory stream and pass it to the resource reader
-			// to initialize with the data.
+			// to initialize with the data; only plain value types resolve.
 			MemoryStream osInputStream = new MemoryStream(baTestData, false);
-			ResXResourceReader xrReader = new ResXResourceReader(osInputStream);
+			ResXResourceReader xrReader = new ResXResourceReader(osInputStream, new PlainTypeResolver());
 			_hashProperties = new Hashtable();
 			foreach (DictionaryEntry deProperty in xrReader)
 			{
@@ -191,6 +193,59 @@ namespace FFDataAdapter
 			return byTarget;
 		}
 
+		#endregion
+
+		#region Type Resolution
+		/// <summary>
+		/// PlainTypeResolver
+		/// Resolves for the resource reader only the plain values a property
+		/// bag holds (primitives, strings, dates, decimals, byte arrays and
+		/// null), so persisted data can't name another type to create.
+		/// </summary>
+		private class PlainTypeResolver : ITypeResolutionService
+		{
+			public Type GetType(string name, bool throwOnError, bool ignoreCase)
+			{
+				Type tValue = Type.GetType(name, false, ignoreCase);
+				if((tValue == null) ||
+					((Type.GetTypeCode(tValue) == TypeCode.Object) &&
+					(tValue != typeof(byte[])) &&
+					(tValue.FullName != "System.Resources.ResXNullRef")))
+				{
+					throw new NotSupportedException("Type " + name + " in persistent data is not supported!");
+				}
+				return tValue;
+			}
+
+			public Type GetType(string name, bool throwOnError)
+			{
+				return GetType(name, throwOnError, false);
+			}
+
+			public Type GetType(string name)
+			{
+				return GetType(name, false, false);
+			}
+
+			public Assembly GetAssembly(AssemblyName name, bool throwOnError)
+			{
+				return null;
+			}
+
+			public Assembly GetAssembly(AssemblyName name)
+			{
+				return null;
+			}
+
+			public string GetPathOfAssembly(AssemblyName name)
+			{
+				return null;
+			}
+
+			public void ReferenceAssembly(AssemblyName name)
+			{
+			}
+		}
 		#endregion
 
 	}

@@ -1,6 +1,7 @@
 namespace FFDataAdapter
 {
 	using System;
+	using System.Collections;
 	using System.IO;
 	using System.Resources;
 
@@ -33,13 +34,15 @@ namespace FFDataAdapter
 		#endregion
 
 		#region helpers
-		private static byte[] ResXData()
+		private static byte[] ResXData(object oOther = null)
 		{
 			MemoryStream osStream = new MemoryStream();
 			ResXResourceWriter xwWriter = new ResXResourceWriter(osStream);
 			xwWriter.AddResource("Name", "Tank 1");
 			xwWriter.AddResource("Count", 42);
 			xwWriter.AddResource("Level", 3.5);
+			if (oOther != null)
+				xwWriter.AddResource("Other", oOther);
 			xwWriter.Close();
 			return osStream.ToArray();
 		}
@@ -69,6 +72,8 @@ namespace FFDataAdapter
 		public void LoadsPlainResXAndReadsValues()
 		{
 			AssertValues(Loaded(ResXData()));
+			// only plain values load: a serialized object of another type is refused
+			Assert.Throws<ArgumentException>(() => Loaded(ResXData(new ArrayList())));
 		}
 
 		[Fact]
