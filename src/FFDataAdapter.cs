@@ -199,8 +199,8 @@ namespace FFDataAdapter
 		/// <summary>
 		/// PlainTypeResolver
 		/// Resolves for the resource reader only the plain values a property
-		/// bag holds (primitives, strings, dates, decimals, byte arrays and
-		/// null), so persisted data can't name another type to create.
+		/// bag holds (primitives, enums, strings, dates, decimals, byte arrays
+		/// and null), so persisted data can't name another type to create.
 		/// </summary>
 		private class PlainTypeResolver : ITypeResolutionService
 		{
